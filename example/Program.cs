@@ -14,7 +14,7 @@ string identity = args[2];
 PowerShellUtil util = new PowerShellUtil(args[1], logPath);
 Console.WriteLine("getMailboxPermission: \"" + util.getMailboxPermission(identity) + "\"");
 string fileName = identity;
-foreach (char invalid in "/?*|")
+foreach (char invalid in "/\\?*|")
     fileName = fileName.Replace(invalid, '_');
 string file = Path.Combine(permissionLog, fileName + ".txt");
 if (File.Exists(file))

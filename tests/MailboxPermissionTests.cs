@@ -15,7 +15,8 @@ namespace Tests
             File.WriteAllText(csv, "Identity,User,AccessRights,IsInherited,Deny\n"
                 + "alice,CORP\\bob,FullAccess;ReadPermission,False,False\n"
                 + "alice,NT AUTHORITY\\SELF,FullAccess,True,False\n"
-                + "\"Sales/Pat \"\"Boss\"\" $x\",CORP\\carol,SendAs,False,True\n");
+                + "\"Sales/Pat \"\"Boss\"\" $x\",CORP\\carol,SendAs,False,True\n"
+                + "CORP\\pat,CORP\\carol,SendAs,False,True\n");
             Environment.SetEnvironmentVariable("EXCHANGE_MAILBOX_PERMISSIONS", csv);
         }
 
@@ -60,14 +61,16 @@ namespace Tests
             Assert.Contains(exception + "  -   " + command + "  -   ", ReadLog(logPath));
         }
 
-        [Fact]
-        public void GetMailboxPermissionWritesTheMailboxFileWithSlashesReplaced()
+        [Theory]
+        [InlineData("Sales/Pat \"Boss\" $x", "Sales_Pat \"Boss\" $x.txt")]
+        [InlineData("CORP\\pat", "CORP_pat.txt")]
+        public void GetMailboxPermissionWritesTheMailboxFileWithSlashesReplaced(string identity, string fileName)
         {
             string logPath = NewLogPath();
             PowerShellUtil util = new PowerShellUtil("Version 14.3", logPath);
-            Assert.Equal("", util.getMailboxPermission("Sales/Pat \"Boss\" $x"));
+            Assert.Equal("", util.getMailboxPermission(identity));
             util.closeRunSpace();
-            string text = File.ReadAllText(Path.Combine(logPath, "temp", "MailboxPermissionLog", "Sales_Pat \"Boss\" $x.txt"));
+            string text = File.ReadAllText(Path.Combine(logPath, "temp", "MailboxPermissionLog", fileName));
             Assert.Contains("User         : CORP\\carol", text);
             Assert.Contains("AccessRights : {SendAs}", text);
             Assert.Contains("Deny         : True", text);

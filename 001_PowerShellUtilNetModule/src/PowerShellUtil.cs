@@ -184,9 +184,9 @@ namespace PowerShellUtilNetModule
         }
 
         public string getMailboxPermission(String mailboxIdentity) {
-            // Only these four characters are replaced with an underscore to build the file name;
-            // others, such as a backslash or colon, pass through into the path unchanged.
-            String[] invalidPath = new String[] { "/", "?", "*", "|" };
+            // Only these five characters are replaced with an underscore to build the file name;
+            // others, such as a colon, pass through into the path unchanged.
+            String[] invalidPath = new String[] { "/", "\\", "?", "*", "|" };
             String fileName = mailboxIdentity;
             for (int index = 0; index < invalidPath.Length; index++)
             {
