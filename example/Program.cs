@@ -12,13 +12,11 @@ Directory.CreateDirectory(permissionLog);
 string identity = args[2];
 
 PowerShellUtil util = new PowerShellUtil(args[1], logPath);
+DateTime start = DateTime.UtcNow;
 Console.WriteLine("getMailboxPermission: \"" + util.getMailboxPermission(identity) + "\"");
-string fileName = identity;
-foreach (char invalid in "/\\?*|")
-    fileName = fileName.Replace(invalid, '_');
-string file = Path.Combine(permissionLog, fileName + ".txt");
-if (File.Exists(file))
-    Console.WriteLine(file + ":" + Environment.NewLine + File.ReadAllText(file));
+foreach (string file in Directory.GetFiles(permissionLog))
+    if (File.GetLastWriteTimeUtc(file) >= start)
+        Console.WriteLine(file + ":" + Environment.NewLine + File.ReadAllText(file));
 
 string command = "Get-MailboxPermission -Identity '" + identity.Replace("'", "''") + "' | fl User,AccessRights,IsInherited,Deny";
 Console.WriteLine("executeCommmand: " + util.executeCommmand(command));
