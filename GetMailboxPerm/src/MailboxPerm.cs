@@ -16,7 +16,7 @@ namespace GetMailboxPerm
 
                 RunspaceConfiguration runspaceConfiguration = RunspaceConfiguration.Create();
                 PSSnapInException snapInException = null;
-                PSSnapInInfo info = runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
+                runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
                 SCO_runspace = RunspaceFactory.CreateRunspace(runspaceConfiguration);
 
                 SCO_runspace.Open();

@@ -67,7 +67,7 @@ namespace PowerShellUtilNetModule
             PSSnapInException snapInException;
 
             // Import the core snap-in.
-            PSSnapInInfo info = runSpaceConfig.AddPSSnapIn(snapInName, out snapInException);
+            runSpaceConfig.AddPSSnapIn(snapInName, out snapInException);
 
             if (snapInException != null)
             {
